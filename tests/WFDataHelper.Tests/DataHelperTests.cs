@@ -1,0 +1,53 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using WFDataHelper;
+using Xunit;
+
+namespace WFDataHelper.Tests
+{
+    // Each test gets a fresh database (a new service on the stand-in) with schema.sql and a table of its own.
+    public class DataHelperTests : IDisposable
+    {
+        private readonly string service = "test" + Guid.NewGuid().ToString("N");
+        private readonly DataHelper helper;
+
+        public DataHelperTests()
+        {
+            DataHelper.DBConnectionString = "Data Source=localhost/" + service + ";User ID=APP_USER;Password=YOUR_PASSWORD";
+            helper = new DataHelper();
+            helper.ExecuteSQLTran(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")).Split(';'));
+            helper.ExecuteSQLTran("create table items (id NUMBER, name VARCHAR2(50), price FLOAT, added DATE, note CLOB)",
+                "insert into items (id, name, price) values (1, 'bolt', 0.5)",
+                "insert into items (id, name, price) values (2, 'nut', 0.25)",
+                "insert into items (id, name, price) values (3, 'washer', 0.25)");
+        }
+
+        public void Dispose()
+        {
+            DataHelper.DBConnectionString = null;
+            File.Delete(service + ".db");
+        }
+
+        private static string[] Column(DataTable table, int column = 0)
+        {
+            return table.Rows.Cast<DataRow>().Select(row => row[column].ToString()).ToArray();
+        }
+
+        private string[] Names(string condition = "1=1")
+        {
+            return Column(helper.getFieldsDatasByCondition("items", new[] { "name" }, condition + " order by id"));
+        }
+
+        [Fact]
+        public void CountsRows()
+        {
+            Assert.Equal(3, helper.getRowCount("items"));
+            Assert.Equal(2, helper.getRowCount("items", "price = 0.25"));
+            Assert.True(helper.CheckExist("items", "name = 'nut'"));
+            Assert.False(helper.CheckExist("items", "name = 'pin'"));
+            Assert.Equal(3, helper.GetDistinctRowCount("items", "name"));
+        }
+    }
+}
