@@ -137,12 +137,18 @@ namespace WFDataHelper
 
         public void InsertDataTable(DataTable DataTable, string TableName)
         {
+            string[] Columns = DataTable.Columns.Cast<DataColumn>().Select(col => col.ColumnName).ToArray();
+            string SQL = "insert into " + TableName + " (" + string.Join(",", Columns) + ") values (:" + string.Join(",:", Columns) + ")";
+            Console.WriteLine(SQL);
             for (int i = 0; i < DataTable.Rows.Count; i++)
             {
+                command = new OracleCommand(SQL, connection);
                 for (int j = 0; j < DataTable.Columns.Count; j++)
                 {
-
+                    command.Parameters.Add(Columns[j], OracleDbType.Varchar2, DataTable.Rows[i][j], ParameterDirection.Input);
                 }
+                command.ExecuteNonQuery();
+                command.Dispose();
             }
         }
 
@@ -532,7 +538,7 @@ namespace WFDataHelper
                     ParamName[i] = new StringBuilder();
                     for (int j = 0; j < chars.Length; j++)
                     {
-                        if (chars[j] != ' ' && chars[j] != ',')
+                        if (chars[j] != ' ' && chars[j] != ',' && chars[j] != ')')
                         {
                             ParamName[i].Append(chars[j]);
                         }
@@ -736,10 +742,10 @@ namespace WFDataHelper
             command.Dispose();
         }
 
-        public void CallProcedure(string ProcedureName, params string[] param)
+        public void CallProcedure(string ProcedureName, params object[][] param)
         {
-            command.CommandText = "Execute " + ProcedureName;
-            if (param[0].Length > 0)
+            command = new OracleCommand("Execute " + ProcedureName, connection);
+            if (param.Length > 0)
             {
                 command.ArrayBindCount = param[1].Length;
                 for (int i = 1; i <= param[0].Length; i++)

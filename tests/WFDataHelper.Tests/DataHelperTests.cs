@@ -49,5 +49,39 @@ namespace WFDataHelper.Tests
             Assert.False(helper.CheckExist("items", "name = 'pin'"));
             Assert.Equal(3, helper.GetDistinctRowCount("items", "name"));
         }
+
+        [Fact]
+        public void InsertsEachRowOfADataTable()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("id");
+            table.Columns.Add("name");
+            table.Rows.Add("4", "pin");
+            table.Rows.Add("5", "rivet");
+            helper.InsertDataTable(table, "items");
+            Assert.Equal(new[] { "pin", "rivet" }, Names("id > 3"));
+        }
+
+        [Fact]
+        public void ExecutesEachKindOfStatementWithNamedParameters()
+        {
+            helper.ExecuteSql("insert into items (id, name) values (:id,:name)", "insert", "4", "bolt");
+            Assert.Equal(2, helper.ExecuteSql("update items set price = :price where name = :name", "update", "2", "bolt"));
+            Assert.Equal(new[] { "1", "4" }, Column((DataTable)helper.ExecuteSql("select id from items where price = :price order by id", "select", "2")));
+            Assert.Equal(2, helper.ExecuteSql("delete from items where name = :name", "delete", "bolt"));
+            Assert.Equal(1, helper.getRowCount("items", "name = 'nut'") + helper.getRowCount("items", "name = 'bolt'"));
+        }
+
+        [Fact]
+        public void CallsAProcedureOnceOrOncePerRowOfValues()
+        {
+            // On the stand-in, a procedure is a view whose INSTEAD OF INSERT trigger is its body.
+            helper.ExecuteSQLTran("create view add_item as select 0 as id, '' as name",
+                "create trigger add_item_body instead of insert on add_item begin "
+                    + "insert into items (id, name) values (coalesce(new.id, 9), coalesce(new.name, 'blank')); end");
+            helper.CallProcedure("add_item");
+            helper.CallProcedure("add_item", new object[] { "id", "name" }, new object[] { "4", "5" }, new object[] { "pin", "rivet" });
+            Assert.Equal(new[] { "pin", "rivet", "blank" }, Names("id > 3"));
+        }
     }
 }
