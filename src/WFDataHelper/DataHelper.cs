@@ -257,7 +257,7 @@ namespace WFDataHelper
             //移除不必要的字段
             for (int i = DataTable.Columns.Count - 1; i >= 0; i--)
             {
-                if (!TableColumns.ToString().Contains(DataTable.Columns[i].ColumnName.ToUpper()))
+                if (!(TableColumns.ToString() + "#").Contains("#" + DataTable.Columns[i].ColumnName.ToUpper() + "#"))
                 {
                     DataTable.Columns.RemoveAt(i);
                 }
@@ -330,17 +330,16 @@ namespace WFDataHelper
             for (int i = 0; i < DataTable.Columns.Count; i++)
             {
                 object[] RowData = new object[DataTable.Rows.Count];
+                DBType = ColumnsInfos.Select("Column_Name='" + DataTable.Columns[i].Caption.ToUpper() + "' and Data_Type='DATE'").Length > 0 ? OracleDbType.Date : OracleDbType.Varchar2;
                 for (int j = 0; j < DataTable.Rows.Count; j++)
                 {
                     DateTime ParameterDateTime = DateTime.Now;
-                    if (DateTime.TryParse(DataTable.Rows[j][i].ToString(), out ParameterDateTime))
+                    if (DBType == OracleDbType.Date && DateTime.TryParse(DataTable.Rows[j][i].ToString(), out ParameterDateTime))
                     {
                         RowData[j] = ParameterDateTime;
-                        DBType = OracleDbType.Date;
                     }
                     else
                     {
-                        DBType = OracleDbType.Varchar2;
                         RowData[j] = DataTable.Rows[j][i];
                     }
                 }
@@ -348,7 +347,10 @@ namespace WFDataHelper
             }
 
             UpDateDataAdapter.UpdateCommand = command;
-            UpDateDataAdapter.Update(DataTable);
+            if (DataTable.Rows.Count > 0)
+            {
+                command.ExecuteNonQuery();
+            }
             command.Dispose();
             UpDateDataAdapter.Dispose();
 
@@ -428,6 +430,10 @@ namespace WFDataHelper
                 strColumnsField[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
                 Sql.Append(item[strCaption] + ",");
             }
+            if (DataTable.Rows.Count == 0)
+            {
+                return ActualData;
+            }
             Sql.Remove(Sql.Length - 1, 1).ToString();
             string ActuralSql = Sql + " from " + DataTable.Rows[0][strTable] + " where " + condition;
 
@@ -484,6 +490,10 @@ namespace WFDataHelper
                 strColumnsCaption[DataTable.Rows.IndexOf(item)] = item[strField].ToString();
                 strColumnsField[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
                 Sql.Append(item[strCaption] + ",");
+            }
+            if (DataTable.Rows.Count == 0)
+            {
+                return ActualData;
             }
             Sql.Remove(Sql.Length - 1, 1).ToString();
             string ActuralSql = Sql + " from " + DataTable.Rows[0][strTable];
@@ -585,10 +595,24 @@ namespace WFDataHelper
 
         public void CheckSQL(string SQL)
         {
+            int iParameters = SQL.Split('?').Length - 1;
             SQL = SQL.Replace("?", ":Param");
 
+            OracleTransaction tx = connection.BeginTransaction();
             command = new OracleCommand(SQL, connection);
-            command.ExecuteNonQuery();
+            command.Transaction = tx;
+            for (int i = 0; i < iParameters; i++)
+            {
+                command.Parameters.Add("Param", OracleDbType.Varchar2, DBNull.Value, ParameterDirection.Input);
+            }
+            try
+            {
+                command.ExecuteNonQuery();
+            }
+            finally
+            {
+                tx.Rollback();
+            }
             command.Dispose();
         }
 
@@ -596,10 +620,9 @@ namespace WFDataHelper
         {
 
             DataTable dt = new DataTable();
-            string SQL = "select distinct count(:Field) from " + TableName;
+            string SQL = "select count(distinct " + Field + ") from " + TableName;
             Console.WriteLine(SQL);
             OracleCommand CountCommand = new OracleCommand(SQL, connection);
-            CountCommand.Parameters.Add("Field", OracleDbType.Varchar2, Field, ParameterDirection.Input);
             OracleDataAdapter UI = new OracleDataAdapter(CountCommand);
             UI.Fill(dt);
             return int.Parse(dt.Rows[0][0].ToString());
@@ -620,7 +643,7 @@ namespace WFDataHelper
             string sql = "delete from " + TableName + " where " + ID + " =:DeleteID";
             command = new OracleCommand(sql, connection);
             command.ArrayBindCount = DeleteID.Length;
-            command.Parameters.Add(new OracleParameter("DeleteID", OracleDbType.Long, DeleteID, ParameterDirection.Input));
+            command.Parameters.Add(new OracleParameter("DeleteID", OracleDbType.Varchar2, DeleteID, ParameterDirection.Input));
             command.ExecuteNonQuery();
             command.Dispose();
         }
@@ -744,7 +767,8 @@ namespace WFDataHelper
 
         public void CallProcedure(string ProcedureName, params object[][] param)
         {
-            command = new OracleCommand("Execute " + ProcedureName, connection);
+            command = new OracleCommand(ProcedureName, connection);
+            command.CommandType = CommandType.StoredProcedure;
             if (param.Length > 0)
             {
                 command.ArrayBindCount = param[1].Length;
@@ -814,7 +838,7 @@ namespace WFDataHelper
             string[] caption = field.Split(',');
             for (int i = 0; i < caption.Length; i++)
             {
-                caption[i] = caption[i].Substring(0, caption[i].LastIndexOf("as")).Trim();
+                caption[i] = caption[i].Substring(0, caption[i].LastIndexOf(" as ") < 0 ? caption[i].Length : caption[i].LastIndexOf(" as ")).Trim();
             }
             return caption;
         }
@@ -828,7 +852,7 @@ namespace WFDataHelper
             string[] temp = field.Split(',');
             for (int i = 0; i < temp.Length; i++)
             {
-                temp[i] = temp[i].Substring(temp[i].LastIndexOf("as") + 2, temp[i].Length - temp[i].LastIndexOf("as") - 2).Trim();
+                temp[i] = temp[i].Substring(temp[i].LastIndexOf(" as ") < 0 ? 0 : temp[i].LastIndexOf(" as ") + 4).Trim();
             }
             return temp;
         }

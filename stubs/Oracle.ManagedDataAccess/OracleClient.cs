@@ -1,8 +1,8 @@
 // Stand-in for Oracle's client (Oracle.ManagedDataAccess.Client) and an Oracle Database, for machines
 // without one: only the members that WFDataHelper calls, handing the SQL on to SQLite (Microsoft.Data.Sqlite).
 // "Data Source=HOST/SERVICE;..." opens the file SERVICE.db in the working directory. The Oracle SQL that
-// WFDataHelper sends is rewritten for SQLite: cols, dual, ROWNUM, listagg, NAME.NEXTVAL and Execute NAME,
-// where a stored procedure is a view NAME whose INSTEAD OF INSERT trigger is its body.
+// WFDataHelper sends is rewritten for SQLite: cols, dual, ROWNUM, listagg, NAME.NEXTVAL and a stored procedure
+// NAME (CommandType.StoredProcedure), which is a view NAME whose INSTEAD OF INSERT trigger is its body.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +13,7 @@ using Microsoft.Data.Sqlite;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Date, Long, Varchar2 }
+    public enum OracleDbType { Date, Varchar2 }
 
     public sealed class OracleException : Exception
     {
@@ -102,6 +102,7 @@ create temp view cols as select upper(t.name) as TABLE_NAME, upper(c.name) as CO
         }
 
         public string CommandText { get; set; }
+        public CommandType CommandType { get; set; } = CommandType.Text;
         public OracleConnection Connection { get; set; }
         public OracleTransaction Transaction { get; set; }
         public int ArrayBindCount { get; set; }
@@ -120,6 +121,7 @@ create temp view cols as select upper(t.name) as TABLE_NAME, upper(c.name) as CO
         public void Dispose() { }
 
         // Runs the statement once, with the k-th element of each array value when ArrayBindCount is set.
+        // Values bind by name: a name that stands in the SQL more than once takes the first value given for it.
         internal T Run<T>(int k, Func<SqliteCommand, T> execute)
         {
             try
@@ -127,7 +129,7 @@ create temp view cols as select upper(t.name) as TABLE_NAME, upper(c.name) as CO
                 using SqliteCommand command = Connection.Sqlite.CreateCommand();
                 command.Transaction = Transaction?.Sqlite;
                 command.CommandText = Translate(command);
-                foreach (OracleParameter parameter in Parameters)
+                foreach (OracleParameter parameter in Parameters.DistinctBy(parameter => parameter.ParameterName))
                 {
                     object value = ArrayBindCount > 0 ? ((Array)parameter.Value).GetValue(k) : parameter.Value;
                     command.Parameters.AddWithValue(parameter.ParameterName, value ?? DBNull.Value);
@@ -143,12 +145,11 @@ create temp view cols as select upper(t.name) as TABLE_NAME, upper(c.name) as CO
         private string Translate(SqliteCommand command)
         {
             string sql = CommandText;
-            Match procedure = Regex.Match(sql, @"^\s*execute\s+(\w+)\s*$", IgnoreCase);
-            if (procedure.Success)
+            if (CommandType == CommandType.StoredProcedure)
             {
                 IEnumerable<string> names = Parameters.Select(parameter => parameter.ParameterName);
-                sql = Parameters.Count == 0 ? "insert into " + procedure.Groups[1].Value + " default values"
-                    : "insert into " + procedure.Groups[1].Value + " (" + string.Join(",", names)
+                sql = Parameters.Count == 0 ? "insert into " + sql + " default values"
+                    : "insert into " + sql + " (" + string.Join(",", names)
                         + ") values (" + string.Join(",", names.Select(name => ":" + name)) + ")";
             }
             sql = Regex.Replace(sql, @"\band\s+rownum\s*=\s*1\b", "limit 1", IgnoreCase);
@@ -186,18 +187,6 @@ create temp view cols as select upper(t.name) as TABLE_NAME, upper(c.name) as CO
                 using SqliteDataReader reader = command.ExecuteReader();
                 return Fill(new[] { table }, reader, 0, 0);
             });
-        }
-
-        // Runs UpdateCommand once for each Modified row, then accepts the changes.
-        public int Update(DataTable table)
-        {
-            int modified = table.Rows.Cast<DataRow>().Count(row => row.RowState == DataRowState.Modified);
-            for (int i = 0; i < modified; i++)
-            {
-                UpdateCommand.ExecuteNonQuery();
-            }
-            table.AcceptChanges();
-            return modified;
         }
     }
 }

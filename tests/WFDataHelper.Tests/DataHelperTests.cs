@@ -88,7 +88,7 @@ namespace WFDataHelper.Tests
             Assert.Equal(2, helper.getRowCount("items", "price = 0.25"));
             Assert.True(helper.CheckExist("items", "name = 'nut'"));
             Assert.False(helper.CheckExist("items", "name = 'pin'"));
-            Assert.Equal(3, helper.GetDistinctRowCount("items", "name"));
+            Assert.Equal(2, helper.GetDistinctRowCount("items", "price"));
         }
 
         [Fact]
@@ -110,9 +110,9 @@ namespace WFDataHelper.Tests
         [Fact]
         public void GivesAPageNamedByAliasesAndCaptionedByColumns()
         {
-            DataTable page = helper.getFieldsDatasByPageing("items", "id as Code, name as Title", 2, 2, "Item");
-            Assert.Equal(new[] { "Code", "Title" }, page.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
-            Assert.Equal(new[] { "id", "name" }, page.Columns.Cast<DataColumn>().Select(col => col.Caption));
+            DataTable page = helper.getFieldsDatasByPageing("items", "id as Code, name as Class, price", 2, 2, "Item");
+            Assert.Equal(new[] { "Code", "Class", "price" }, page.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
+            Assert.Equal(new[] { "id", "name", "price" }, page.Columns.Cast<DataColumn>().Select(col => col.Caption));
             Assert.Equal(new[] { "washer" }, Column(page, 1));
 
             DataTable filtered = helper.getFieldsDatasByPageing("items", "id as Code, name as Title", 2, 1, "Item", "price = 0.25");
@@ -135,12 +135,21 @@ namespace WFDataHelper.Tests
         public void SavesAnEditedGrid()
         {
             DataTable grid = helper.getFieldsDatasByCondition("items", new[] { "id", "name" }, "id <= 2");
-            grid.Columns.Add("extra");
+            grid.Columns.Add("nam");
             grid.Rows[0]["name"] = "big bolt";
             grid.Rows.Add(DBNull.Value, "screw", "x");
             helper.UpDateTableByCondition(grid, "items", "id", "insert into items (id, name) values ((select max(id) + 1 from items), :name)");
-            Assert.False(grid.Columns.Contains("extra"));
+            Assert.False(grid.Columns.Contains("nam"));
             Assert.Equal(new[] { "big bolt", "nut", "washer", "screw" }, Names());
+
+            // A table made by hand: its rows are new to the DataTable, and a text may read as a date.
+            DataTable made = new DataTable();
+            made.Columns.Add("id");
+            made.Columns.Add("name");
+            made.Rows.Add("2", "nut");
+            made.Rows.Add("3", "2024-01-05");
+            helper.UpDateTableByCondition(made, "items", "id");
+            Assert.Equal(new[] { "big bolt", "nut", "2024-01-05", "screw" }, Names());
 
             helper.UpDateTableByCondition(null, "items", "id");
             Assert.Equal(4, helper.getRowCount("items"));
@@ -172,6 +181,8 @@ namespace WFDataHelper.Tests
             DataTable grid = helper.GetConfigureData("Item", "DETAILGRID");
             Assert.Equal("Price", grid.Columns[0].ColumnName);
             Assert.Equal(new[] { "0.5", "0.25", "0.25" }, Column(grid));
+            Assert.Empty(helper.GetConfigureData("Order", "DATALIST").Columns);
+            Assert.Empty(helper.GetConfigureData("Order", "FORM", "id = 2").Columns);
         }
 
         [Fact]
@@ -187,8 +198,8 @@ namespace WFDataHelper.Tests
         [Fact]
         public void ChecksAStatementByRunningIt()
         {
-            helper.CheckSQL("update items set name = 'nail' where id = 1");
-            Assert.Equal("nail", helper.getFieldDataByCondition("items", "name", "id = 1"));
+            helper.CheckSQL("update items set name = ? where id = 1 or name = ?");
+            Assert.Equal("bolt", helper.getFieldDataByCondition("items", "name", "id = 1"));
             Assert.ThrowsAny<Exception>(() => helper.CheckSQL("select * from nowhere"));
         }
 
