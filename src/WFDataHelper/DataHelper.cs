@@ -623,8 +623,8 @@ namespace WFDataHelper
             string SQL = "select count(distinct " + Field + ") from " + TableName;
             Console.WriteLine(SQL);
             OracleCommand CountCommand = new OracleCommand(SQL, connection);
-            OracleDataAdapter UI = new OracleDataAdapter(CountCommand);
-            UI.Fill(dt);
+            OracleDataAdapter DataAdapter = new OracleDataAdapter(CountCommand);
+            DataAdapter.Fill(dt);
             return int.Parse(dt.Rows[0][0].ToString());
 
 
@@ -849,12 +849,12 @@ namespace WFDataHelper
         /// <returns></returns>
         private static string[] GetField(string field)
         {
-            string[] temp = field.Split(',');
-            for (int i = 0; i < temp.Length; i++)
+            string[] fields = field.Split(',');
+            for (int i = 0; i < fields.Length; i++)
             {
-                temp[i] = temp[i].Substring(temp[i].LastIndexOf(" as ") < 0 ? 0 : temp[i].LastIndexOf(" as ") + 4).Trim();
+                fields[i] = fields[i].Substring(fields[i].LastIndexOf(" as ") < 0 ? 0 : fields[i].LastIndexOf(" as ") + 4).Trim();
             }
-            return temp;
+            return fields;
         }
         /// <summary>
         /// 将SQL中语句参数转换为一段列名字符串。
