@@ -390,26 +390,26 @@ namespace WFDataHelper
 
             DataTable DataTable = new DataTable();
             StringBuilder Sql = new StringBuilder();
-            string strCaption = "";
             string strField = "";
+            string strCaption = "";
             string strTable = "";
             switch (Type.ToUpper())
             {
                 case "DATALIST":
-                    strCaption = "dld_field";
-                    strField = "dld_caption";
+                    strField = "dld_field";
+                    strCaption = "dld_caption";
                     strTable = "dld_table";
                     Sql.Append("select * from datalistdetail where dld_caller=:Caller");
                     break;
                 case "FORM":
-                    strCaption = "fd_field";
-                    strField = "fd_caption";
+                    strField = "fd_field";
+                    strCaption = "fd_caption";
                     strTable = "fd_table";
                     Sql.Append("select * from formdetail where fd_foid=( select fo_id from form where fo_caller=:Caller)");
                     break;
                 case "DETAILGRID":
-                    strCaption = "dg_field";
-                    strField = "dg_caption";
+                    strField = "dg_field";
+                    strCaption = "dg_caption";
                     strTable = "dg_table";
                     Sql.Append("select * from detailgrid  where dg_caller=:Caller");
                     break;
@@ -426,18 +426,18 @@ namespace WFDataHelper
             DataTable ActualData = new DataTable();
             foreach (DataRow item in DataTable.Rows)
             {
-                strColumnsCaption[DataTable.Rows.IndexOf(item)] = item[strField].ToString();
-                strColumnsField[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
-                Sql.Append(item[strCaption] + ",");
+                strColumnsCaption[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
+                strColumnsField[DataTable.Rows.IndexOf(item)] = item[strField].ToString();
+                Sql.Append(item[strField] + ",");
             }
             if (DataTable.Rows.Count == 0)
             {
                 return ActualData;
             }
             Sql.Remove(Sql.Length - 1, 1).ToString();
-            string ActuralSql = Sql + " from " + DataTable.Rows[0][strTable] + " where " + condition;
+            string ActualSql = Sql + " from " + DataTable.Rows[0][strTable] + " where " + condition;
 
-            ActualData = (DataTable)ExecuteSql(ActuralSql, "select", new object[] { });
+            ActualData = (DataTable)ExecuteSql(ActualSql, "select", new object[] { });
             for (int i = 0; i < strColumnsCaption.Length; i++)
             {
                 ActualData.Columns[i].ColumnName = strColumnsCaption[i];
@@ -451,26 +451,26 @@ namespace WFDataHelper
 
             DataTable DataTable = new DataTable();
             StringBuilder Sql = new StringBuilder();
-            string strCaption = "";
             string strField = "";
+            string strCaption = "";
             string strTable = "";
             switch (Type.ToUpper())
             {
                 case "DATALIST":
-                    strCaption = "dld_field";
-                    strField = "dld_caption";
+                    strField = "dld_field";
+                    strCaption = "dld_caption";
                     strTable = "dld_table";
                     Sql.Append("select * from datalistdetail where dld_caller=:Caller");
                     break;
                 case "FORM":
-                    strCaption = "fd_field";
-                    strField = "fd_caption";
+                    strField = "fd_field";
+                    strCaption = "fd_caption";
                     strTable = "fd_table";
                     Sql.Append("select * from formdetail where fd_foid=( select fo_id from form where fo_caller=:Caller)");
                     break;
                 case "DETAILGRID":
-                    strCaption = "dg_field";
-                    strField = "dg_caption";
+                    strField = "dg_field";
+                    strCaption = "dg_caption";
                     strTable = "dg_table";
                     Sql.Append("select * from detailgrid  where dg_caller=:Caller");
                     break;
@@ -487,18 +487,18 @@ namespace WFDataHelper
             DataTable ActualData = new DataTable();
             foreach (DataRow item in DataTable.Rows)
             {
-                strColumnsCaption[DataTable.Rows.IndexOf(item)] = item[strField].ToString();
-                strColumnsField[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
-                Sql.Append(item[strCaption] + ",");
+                strColumnsCaption[DataTable.Rows.IndexOf(item)] = item[strCaption].ToString();
+                strColumnsField[DataTable.Rows.IndexOf(item)] = item[strField].ToString();
+                Sql.Append(item[strField] + ",");
             }
             if (DataTable.Rows.Count == 0)
             {
                 return ActualData;
             }
             Sql.Remove(Sql.Length - 1, 1).ToString();
-            string ActuralSql = Sql + " from " + DataTable.Rows[0][strTable];
+            string ActualSql = Sql + " from " + DataTable.Rows[0][strTable];
 
-            ActualData = (DataTable)ExecuteSql(ActuralSql, "select", new object[] { });
+            ActualData = (DataTable)ExecuteSql(ActualSql, "select", new object[] { });
             for (int i = 0; i < strColumnsCaption.Length; i++)
             {
                 ActualData.Columns[i].ColumnName = strColumnsCaption[i];
@@ -820,12 +820,12 @@ namespace WFDataHelper
         /// <returns></returns>
         private string AddField(string[] Fields)
         {
-            string strField = " ";
+            string strCaption = " ";
             for (int i = 0; i < Fields.Length; i++)
             {
-                strField = strField + Fields[i] + ",";
+                strCaption = strCaption + Fields[i] + ",";
             }
-            return strField.Substring(0, strField.Length - 1);
+            return strCaption.Substring(0, strCaption.Length - 1);
         }
 
         /// <summary>
