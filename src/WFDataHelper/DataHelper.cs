@@ -434,10 +434,10 @@ namespace WFDataHelper
             {
                 return ActualData;
             }
-            Sql.Remove(Sql.Length - 1, 1).ToString();
+            Sql.Remove(Sql.Length - 1, 1);
             string ActualSql = Sql + " from " + DataTable.Rows[0][strTable] + " where " + condition;
 
-            ActualData = (DataTable)ExecuteSql(ActualSql, "select", new object[] { });
+            ActualData = (DataTable)ExecuteSql(ActualSql, "select");
             for (int i = 0; i < strColumnsCaption.Length; i++)
             {
                 ActualData.Columns[i].ColumnName = strColumnsCaption[i];
@@ -495,10 +495,10 @@ namespace WFDataHelper
             {
                 return ActualData;
             }
-            Sql.Remove(Sql.Length - 1, 1).ToString();
+            Sql.Remove(Sql.Length - 1, 1);
             string ActualSql = Sql + " from " + DataTable.Rows[0][strTable];
 
-            ActualData = (DataTable)ExecuteSql(ActualSql, "select", new object[] { });
+            ActualData = (DataTable)ExecuteSql(ActualSql, "select");
             for (int i = 0; i < strColumnsCaption.Length; i++)
             {
                 ActualData.Columns[i].ColumnName = strColumnsCaption[i];
@@ -650,8 +650,7 @@ namespace WFDataHelper
 
         public string GetSEQ(string SeqName)
         {
-            DataTable dt = new DataTable();
-            dt = (DataTable)ExecuteSql("SELECT " + SeqName + ".NEXTVAL FROM DUAL", "select");
+            DataTable dt = (DataTable)ExecuteSql("SELECT " + SeqName + ".NEXTVAL FROM DUAL", "select");
             return dt.Rows[0][0].ToString();
         }
 
@@ -674,7 +673,7 @@ namespace WFDataHelper
             command.ArrayBindCount = param1[0].Length;
             for (int i = 0; i < param.Length; i++)
             {
-                command.Parameters.Add(new OracleParameter(param[i].ToString(), OracleDbType.Varchar2, param1[i], ParameterDirection.Input));
+                command.Parameters.Add(new OracleParameter(param[i], OracleDbType.Varchar2, param1[i], ParameterDirection.Input));
             }
             command.ExecuteNonQuery();
             command.Dispose();
@@ -699,9 +698,8 @@ namespace WFDataHelper
         /// <param name="Caller">调用程序</param>
         public object GetConfig(string Code, string Caller)
         {
-            DataTable DataTable = new DataTable();
             string Query = "select * from configs where code=:Code and caller=:Caller";
-            DataTable = (DataTable)ExecuteSql(Query, "select", Code, Caller);
+            DataTable DataTable = (DataTable)ExecuteSql(Query, "select", Code, Caller);
             if (DataTable.Rows.Count == 0)
             {
                 return "";
