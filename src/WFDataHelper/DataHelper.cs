@@ -818,12 +818,12 @@ namespace WFDataHelper
         /// <returns></returns>
         private string AddField(string[] Fields)
         {
-            string strCaption = " ";
+            string strField = " ";
             for (int i = 0; i < Fields.Length; i++)
             {
-                strCaption = strCaption + Fields[i] + ",";
+                strField = strField + Fields[i] + ",";
             }
-            return strCaption.Substring(0, strCaption.Length - 1);
+            return strField.Substring(0, strField.Length - 1);
         }
 
         /// <summary>
